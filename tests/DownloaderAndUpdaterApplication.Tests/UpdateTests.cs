@@ -36,7 +36,7 @@ namespace DownloaderAndUpdaterApplication.Tests
             {
                 try
                 {
-                    new TcpClient("127.0.0.1", 8642).Close();
+                    new TcpClient("127.0.0.1", new Uri(Proxy).Port).Close();
                     return;
                 }
                 catch (SocketException)
@@ -134,9 +134,9 @@ namespace DownloaderAndUpdaterApplication.Tests
             return false;
         }
 
-        private String CreateProg(String avesFolder)
+        private String CreateProg()
         {
-            String prog = Directory.CreateDirectory(Path.Combine(_work, avesFolder, "Prog")).FullName;
+            String prog = Directory.CreateDirectory(Path.Combine(_work, @"C:\Aves", "Prog")).FullName;
             File.WriteAllText(Path.Combine(prog, "News.exe"), "News vecchio");
             File.WriteAllText(Path.Combine(prog, "Terminal.exe"), "Terminal vecchio");
             File.SetAttributes(Path.Combine(prog, "News.exe"), FileAttributes.ReadOnly);
@@ -146,7 +146,7 @@ namespace DownloaderAndUpdaterApplication.Tests
         [Fact]
         public void UpdateInstallsTheDownloadedFilesAndCopiesNewsToTheServerFolder()
         {
-            String prog = CreateProg(@"C:\Aves");
+            String prog = CreateProg();
             String server = Directory.CreateDirectory(Path.Combine(_work, "server")).FullName;
             String otherServer = Directory.CreateDirectory(Path.Combine(_work, "altro")).FullName;
             File.WriteAllText(Path.Combine(_work, @"C:\Aves", "AvesNet.ini"), "[Abal~Environ]\r\nATIPSERVER=" + server + "\r\n");
@@ -186,7 +186,7 @@ namespace DownloaderAndUpdaterApplication.Tests
         [Fact]
         public void FailedDownloadShowsTheErrorBoxAndKeepsTheOldFiles()
         {
-            String prog = CreateProg(@"C:\Aves");
+            String prog = CreateProg();
             File.Move(_server.TerminalExe, _server.TerminalExe + ".tolto");
             try
             {
