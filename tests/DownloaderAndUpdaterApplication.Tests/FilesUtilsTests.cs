@@ -47,6 +47,9 @@ namespace DownloaderAndUpdaterApplication.Tests
 
             Assert.True(FilesUtils.CopyTo(source, destination, true));
             Assert.Equal("nuovo", File.ReadAllText(existing));
+
+            Assert.True(FilesUtils.CopyTo(existing, destination, true));
+            Assert.Equal("nuovo", File.ReadAllText(existing));
         }
 
         [Fact]

@@ -107,14 +107,18 @@ namespace DownloaderAndUpdaterApplication
             {
                 return false;
             }
-            if (destinationFi.Exists && overwrite)
+            Boolean sameFile = String.Equals(fi.FullName, destinationFi.FullName, StringComparison.OrdinalIgnoreCase);
+            if (destinationFi.Exists && overwrite && !sameFile)
             {
                 destinationFi.Attributes = System.IO.FileAttributes.Normal;
                 destinationFi.Delete();
                 destinationFi.Refresh();
             }
 
-            fi.CopyTo(destinationFi.FullName, overwrite);
+            if (!sameFile)
+            {
+                fi.CopyTo(destinationFi.FullName, overwrite);
+            }
             if (!String.IsNullOrEmpty(attribMask))
             {
                 SetAttributes(destinationFi.FullName, attribMask, resetAttribs);
