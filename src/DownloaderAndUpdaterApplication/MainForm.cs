@@ -125,10 +125,20 @@ namespace DownloaderAndUpdaterApplication
                     }
                 }
                 FilesUtils.CopyTo(terminalExe, Program.AvesProgDirectoryPath, false, true, true);
-                Process.Start(System.IO.Path.Combine(Program.AvesProgDirectoryPath, "Terminal.exe"));
+                try
+                {
+                    Process.Start(System.IO.Path.Combine(Program.AvesProgDirectoryPath, "Terminal.exe"));
+                }
+                catch (Exception)
+                {
+                }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("Non è possibile eseguire l'aggiornamento,\r\nContattare Braranex s.r.l.", "Errore aggiornamento");
+                Program.MailTo("Impossibile copiare il nuovo eseguibile sul client a causa di un errore imprevisto " + ex.Message);
+                Close();
+                return;
             }
 
             try

@@ -201,5 +201,18 @@ namespace DownloaderAndUpdaterApplication.Tests
             Assert.Equal("News vecchio", File.ReadAllText(Path.Combine(prog, "News.exe")));
             Assert.Equal("Terminal vecchio", File.ReadAllText(Path.Combine(prog, "Terminal.exe")));
         }
+
+        [Fact]
+        public void TerminalThatCannotBeReplacedShowsTheErrorBox()
+        {
+            String prog = CreateProg();
+            File.Delete(Path.Combine(prog, "Terminal.exe"));
+            // Cartelle al posto di Terminal.exe: la copia fallisce
+            Directory.CreateDirectory(Path.Combine(prog, "Terminal.exe", "Terminal.exe"));
+
+            StartUpdater();
+
+            Assert.True(ErrorBoxShown());
+        }
     }
 }
