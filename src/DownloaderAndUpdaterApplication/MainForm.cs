@@ -135,7 +135,7 @@ namespace DownloaderAndUpdaterApplication
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Non è possibile eseguire l'aggiornamento,\r\nContattare Braranex s.r.l.", "Errore aggiornamento");
+                MessageBox.Show(Program.MESSAGEBOX_TEXT, Program.MESSAGEBOX_CAPTION);
                 Program.MailTo("Impossibile copiare il nuovo eseguibile sul client a causa di un errore imprevisto " + ex.Message);
                 Close();
                 return;
