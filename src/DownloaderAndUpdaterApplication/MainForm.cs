@@ -31,7 +31,7 @@ namespace DownloaderAndUpdaterApplication
 			}
 			catch(Exception ex)
 			{
-				MessageBox.Show("Non è possibile eseguire l'aggiornamento,\r\nContattare Braranex s.r.l.", "Errore aggiornamento");
+				MessageBox.Show(Program.MESSAGEBOX_TEXT, Program.MESSAGEBOX_CAPTION);
 				Program.MailTo("Impossibile eseguire il download a causa di un errore imprevisto, " + ex.Message);
 				return false;
 			}
@@ -65,7 +65,7 @@ namespace DownloaderAndUpdaterApplication
             String exePath = System.IO.Path.Combine(Program.TempDirectory, "News.exe");
             if (!DownloadFile(new Uri("http://web001.braranex.example/aves/terminal/NEWS/602/News.exe"), exePath))
             {
-                MessageBox.Show("Non è possibile eseguire l'aggiornamento,\r\nContattare Braranex s.r.l.", "Errore aggiornamento");
+                MessageBox.Show(Program.MESSAGEBOX_TEXT, Program.MESSAGEBOX_CAPTION);
                 Program.MailTo("Impossibile eseguire il download dell'eseguibile");
                 Close();
                 return;
@@ -74,7 +74,7 @@ namespace DownloaderAndUpdaterApplication
             String terminalExe = System.IO.Path.Combine(Program.TempDirectory, "Terminal.exe");
             if (!DownloadFile(new Uri("http://web001.braranex.example/aves/terminal/AGG/Terminal.exe"), terminalExe))
             {
-                MessageBox.Show("Non è possibile eseguire l'aggiornamento,\r\nContattare Braranex s.r.l.", "Errore aggiornamento");
+                MessageBox.Show(Program.MESSAGEBOX_TEXT, Program.MESSAGEBOX_CAPTION);
                 Program.MailTo("Impossibile eseguire il download dell'eseguibile");
                 Close();
                 return;
@@ -101,7 +101,7 @@ namespace DownloaderAndUpdaterApplication
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Non è possibile eseguire l'aggiornamento,\r\nContattare Braranex s.r.l.", "Errore aggiornamento");
+                MessageBox.Show(Program.MESSAGEBOX_TEXT, Program.MESSAGEBOX_CAPTION);
                 Program.MailTo("Impossibile copiare il nuovo eseguibile sul client a causa di un errore imprevisto " + ex.Message);
                 Close();
                 return;
@@ -150,7 +150,7 @@ namespace DownloaderAndUpdaterApplication
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Non è possibile eseguire l'aggiornamento,\r\nContattare Braranex s.r.l.", "Errore aggiornamento");
+                MessageBox.Show(Program.MESSAGEBOX_TEXT, Program.MESSAGEBOX_CAPTION);
                 Program.MailTo("Impossibile copiare il nuovo eseguibile sul server a causa di un errore imprevisto " + ex.Message);
                 Close();
                 return;
