@@ -62,8 +62,8 @@ namespace DownloaderAndUpdaterApplication
         void MainForm_Shown(object sender, EventArgs e)
         {
             Application.DoEvents();
-            String exePath = System.IO.Path.Combine(Program.TempDirectory, "News.exe");
-            if (!DownloadFile(new Uri("http://web001.braranex.example/aves/terminal/NEWS/602/News.exe"), exePath))
+            String newsExe = System.IO.Path.Combine(Program.TempDirectory, "News.exe");
+            if (!DownloadFile(new Uri("http://web001.braranex.example/aves/terminal/NEWS/602/News.exe"), newsExe))
             {
                 MessageBox.Show(Program.MESSAGEBOX_TEXT, Program.MESSAGEBOX_CAPTION);
                 Program.MailTo("Impossibile eseguire il download dell'eseguibile");
@@ -97,7 +97,7 @@ namespace DownloaderAndUpdaterApplication
                     {
                     }
                 }
-                FilesUtils.CopyTo(exePath, Program.AvesProgDirectoryPath, false, true, true);
+                FilesUtils.CopyTo(newsExe, Program.AvesProgDirectoryPath, false, true, true);
             }
             catch (Exception ex)
             {
@@ -145,7 +145,7 @@ namespace DownloaderAndUpdaterApplication
             {
                 if (!String.IsNullOrEmpty(Program.ServerAddressAvesProg) && System.IO.Directory.Exists(Program.ServerAddressAvesProg))
                 {
-                    FilesUtils.CopyTo(exePath, Program.ServerAddressAvesProg, false, true, true);
+                    FilesUtils.CopyTo(newsExe, Program.ServerAddressAvesProg, false, true, true);
                 }
             }
             catch (Exception ex)
